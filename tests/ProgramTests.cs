@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 public class ProgramTests {
@@ -9,6 +10,7 @@ public class ProgramTests {
     static readonly string Folder = AppContext.BaseDirectory;
     static readonly string Exe = Path.GetFullPath(Path.Combine(Folder, "../../../../src/bin",
         Path.GetFileName(Path.GetDirectoryName(Folder.TrimEnd('/'))), "net48/Send2Print.exe"));
+    const string PrinterFile = "/var/tmp/send2print/job.ps";
 
     static (int Code, string Output) Run(params string[] args) {
         var start = new ProcessStartInfo("mono") { WorkingDirectory = Folder, RedirectStandardOutput = true };
@@ -39,9 +41,34 @@ public class ProgramTests {
     [InlineData(7, "-414875977=two.pdf", "-copies=two")]
     [InlineData(8, "-414875977=two.pdf", "-duplex=both")]
     [InlineData(9, "-414875977=two.pdf", "-color=red")]
+    [InlineData(10, "-414875977=two.pdf", "-printer=nosuch")]
+    [InlineData(10, "-414875977=notapdf.pdf")]
     public void ErrorsExitWithTheirCodeAndSayWhyWhenVerbose(int expected, params string[] args) {
+        File.WriteAllText(Path.Combine(Folder, "notapdf.pdf"), "not a PDF");
         var (code, output) = Run(args.Append("-verbose").ToArray());
         Assert.Equal(expected, code);
         Assert.NotEqual("", output.Trim());
+    }
+
+    [Theory]
+    [InlineData(2, false, "-duplex=-414877092")]
+    [InlineData(4, true, "-printer=send2print", "-copies=2", "-duplex=-414876758", "-color=bw")]
+    public void PrintsEveryPageWithTheJobSettings(int pages, bool duplex, params string[] args) {
+        File.Delete(PrinterFile);
+        Assert.Equal(1, Run(args.Prepend("-414875977=two.pdf").ToArray()).Code);
+        // The job leaves the queue a moment after the program exits.
+        for (var i = 0; i < 100 && (Run0("lpstat", "-o send2print") != "" || !File.Exists(PrinterFile)); i++) {
+            Thread.Sleep(200);
+        }
+        var job = File.ReadAllLines(PrinterFile);
+        Assert.Equal(pages, job.Count(line => line.StartsWith("%%Page:")));
+        Assert.Equal(duplex, job.Contains("<</Duplex true/Tumble false>>setpagedevice"));
+    }
+
+    static string Run0(string command, string args) {
+        using var process = Process.Start(new ProcessStartInfo(command, args) { RedirectStandardOutput = true })!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output.Trim();
     }
 }
