@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -12,10 +13,10 @@ public class ProgramTests {
         Path.GetFileName(Path.GetDirectoryName(Folder.TrimEnd('/'))), "net48/Send2Print.exe"));
     const string PrinterFile = "/var/tmp/send2print/job.ps";
 
-    static (int Code, string Output) Run(params string[] args) {
-        var start = new ProcessStartInfo("mono") { WorkingDirectory = Folder, RedirectStandardOutput = true };
-        start.ArgumentList.Add(Exe);
-        foreach (var arg in args) start.ArgumentList.Add(arg);
+    static (int Code, string Output) Run(params string[] args) => Start("mono", args.Prepend(Exe));
+
+    static (int Code, string Output) Start(string command, params IEnumerable<string> args) {
+        var start = new ProcessStartInfo(command, args) { WorkingDirectory = Folder, RedirectStandardOutput = true };
         using var process = Process.Start(start)!;
         var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
@@ -57,18 +58,11 @@ public class ProgramTests {
         File.Delete(PrinterFile);
         Assert.Equal(1, Run(args.Prepend("-414875977=two.pdf").ToArray()).Code);
         // The job leaves the queue a moment after the program exits.
-        for (var i = 0; i < 100 && (Run0("lpstat", "-o send2print") != "" || !File.Exists(PrinterFile)); i++) {
+        for (var i = 0; i < 100 && (Start("lpstat", "-o", "send2print").Output != "" || !File.Exists(PrinterFile)); i++) {
             Thread.Sleep(200);
         }
         var job = File.ReadAllLines(PrinterFile);
         Assert.Equal(pages, job.Count(line => line.StartsWith("%%Page:")));
         Assert.Equal(duplex, job.Contains("<</Duplex true/Tumble false>>setpagedevice"));
-    }
-
-    static string Run0(string command, string args) {
-        using var process = Process.Start(new ProcessStartInfo(command, args) { RedirectStandardOutput = true })!;
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return output.Trim();
     }
 }
