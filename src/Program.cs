@@ -160,7 +160,7 @@ namespace Send2Print {
             var duplex = Duplex.Default;
             var duplexOption = list_args.Find(x => x.Contains("-duplex"));
             if (string.IsNullOrEmpty(duplexOption) == false) {
-                var duplexValue = duplexOption.Split(new char[] { '=' })[1].Trim();
+                var duplexValue = duplexOption.Split(new char[] { '=' }).ElementAtOrDefault(1)?.Trim();
 
                 if (duplexValue == StringResolver.GetString(-414877115) || duplexValue == StringResolver.GetString(-414877106)) {
                     // printer settings are kept

@@ -41,6 +41,7 @@ public class ProgramTests {
     [InlineData(6, "-414875977=two.pdf", "-414876010=127.0.0.1")]
     [InlineData(7, "-414875977=two.pdf", "-copies=two")]
     [InlineData(8, "-414875977=two.pdf", "-duplex=both")]
+    [InlineData(8, "-414875977=two.pdf", "-duplex")]
     [InlineData(9, "-414875977=two.pdf", "-color=red")]
     [InlineData(10, "-414875977=two.pdf", "-printer=nosuch")]
     [InlineData(10, "-414875977=notapdf.pdf")]
