@@ -48,7 +48,7 @@ namespace Send2Print {
                 args[i] = args[i].ToLower();
             }
             List<string> list_args = args.ToList();
-            Program.verbose = (string.IsNullOrEmpty(list_args.Find(x => x.Contains("-verbose"))) == false);
+            Program.verbose = (string.IsNullOrEmpty(list_args.Find(x => x.StartsWith("-verbose"))) == false);
 
             // Help wins over every other option and returns Usage (0).
             if ((args == null) || (args.Length == 0) || args.Contains("-help")) {
@@ -115,7 +115,7 @@ namespace Send2Print {
             string printer = null;
             // The printer option is tested first, so when both it and the IP option are given, IP
             // mode is never reached.
-            var printerOption = list_args.Find(x => x.Contains("-printer"));
+            var printerOption = list_args.Find(x => x.StartsWith("-printer"));
             if (string.IsNullOrEmpty(printerOption) == false) {
                 // Printer form name
                 try {
@@ -127,7 +127,7 @@ namespace Send2Print {
                     return (int)Err.PrinterName;
                 }
             }
-            else if (string.IsNullOrEmpty(list_args.Find(x => x.Contains(StringResolver.GetString(-414876010)))) == false) {
+            else if (string.IsNullOrEmpty(list_args.Find(x => x.StartsWith(StringResolver.GetString(-414876010)))) == false) {
                 // Printer by ip
                 if (verbose) {
                     Console.WriteLine("Printing by IP mode, not supported, feature available with LEAD PDF render SDK, not this chant in version");
@@ -138,7 +138,7 @@ namespace Send2Print {
             // On a parse failure TryParse writes 0 into copies, but Main returns before the value
             // is used.
             int copies = 1;
-            var copiesOption = list_args.Find(x => x.Contains("-copies"));
+            var copiesOption = list_args.Find(x => x.StartsWith("-copies"));
             if (string.IsNullOrEmpty(copiesOption) == false) {
                 try {
                     if (Int32.TryParse(copiesOption.Split(new char[] { '=' })[1].Trim(), out copies) == false) {
@@ -158,7 +158,7 @@ namespace Send2Print {
             // Default leaves the printer's own duplex setting untouched; the first value pair in
             // the list below also keeps it.
             var duplex = Duplex.Default;
-            var duplexOption = list_args.Find(x => x.Contains("-duplex"));
+            var duplexOption = list_args.Find(x => x.StartsWith("-duplex"));
             if (string.IsNullOrEmpty(duplexOption) == false) {
                 var duplexValue = duplexOption.Split(new char[] { '=' }).ElementAtOrDefault(1)?.Trim();
 
@@ -186,7 +186,7 @@ namespace Send2Print {
             // when a value is given.
             bool? isColor = null;
             string csvColor = string.Empty;
-            var colorOption = list_args.Find(x => x.Contains("-color"));
+            var colorOption = list_args.Find(x => x.StartsWith("-color"));
             if (string.IsNullOrEmpty(colorOption) == false) {
                 try {
                     csvColor = colorOption.Split(new char[] { '=' })[1].Trim();
