@@ -93,10 +93,10 @@ namespace Send2Print {
 
             string filename = null;
             try {
-                // Split on '=' and take the second part: "-file=a.pdf" gives "a.pdf", and
-                // "-file=a=b.pdf" gives "a". With no '=', indexing throws, and that is reported as
-                // FileNotFound.
-                filename = fileOption.Split(new char[] { '=' })[1];
+                // Split at the first '=' and take the rest: "-file=a.pdf" gives "a.pdf", and
+                // "-file=a=b.pdf" gives "a=b.pdf". With no '=', indexing throws, and that is reported
+                // as FileNotFound.
+                filename = fileOption.Split(new char[] { '=' }, 2)[1];
             } catch (Exception e) {
                 if (verbose) {
                     Console.WriteLine("Error fetching filename : " + e.Message);
