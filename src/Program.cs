@@ -313,12 +313,13 @@ namespace Send2Print {
         /// </summary>
         public static bool SendFile2IP(string filename, string ipAddress) {
             try {
-                var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
-                var address = new IPEndPoint(IPAddress.Parse(ipAddress), 0);
-                socket.Connect(address);
-                // The whole file is read into memory and sent unchanged.
-                socket.Send(File.ReadAllBytes(filename));
-                socket.Close();
+                using (var socket = new Socket(SocketType.Stream, ProtocolType.Tcp)) {
+                    var address = new IPEndPoint(IPAddress.Parse(ipAddress), 9100);
+                    socket.Connect(address);
+                    // The whole file is read into memory and sent unchanged.
+                    socket.Send(File.ReadAllBytes(filename));
+                    socket.Close();
+                }
 
                 return true;
             } catch (Exception e) {
