@@ -223,8 +223,7 @@ namespace Send2Print {
                     Console.WriteLine(" OK!");
                 }
 
-                // 1 equals Err.OK.
-                return 1;
+                return (int)Err.OK;
             }
 
             if (verbose) {
