@@ -185,20 +185,20 @@ namespace Send2Print {
             // Null means the printer's colour default is kept, because PrintPDF applies Color only
             // when a value is given.
             bool? isColor = null;
-            string csvColor = string.Empty;
+            string colorValue = string.Empty;
             var colorOption = list_args.Find(x => x.StartsWith("-color"));
             if (string.IsNullOrEmpty(colorOption) == false) {
                 try {
-                    csvColor = colorOption.Split(new char[] { '=' })[1].Trim();
-                    if (csvColor == "color" || csvColor == "-true" || csvColor == "true") {
+                    colorValue = colorOption.Split(new char[] { '=' })[1].Trim();
+                    if (colorValue == "color" || colorValue == "-true" || colorValue == "true") {
                         isColor = true;
                     }
-                    else if (csvColor == "bw" || csvColor == "black" || csvColor == "false") {
+                    else if (colorValue == "bw" || colorValue == "black" || colorValue == "false") {
                         isColor = false;
                     }
                     else {
                         if (verbose) {
-                            Console.WriteLine("Invalid -color option (expect -duplexmode = on | off | color | black | bw | true | false) => {0}", csvColor);
+                            Console.WriteLine("Invalid -color option (expect -duplexmode = on | off | color | black | bw | true | false) => {0}", colorValue);
                         }
                         return (int)Err.InvalidColor;
                     }
@@ -213,7 +213,7 @@ namespace Send2Print {
             if (verbose) {
                 Console.Write(
                     "  SendPDF2Printer filename={0} printer name={1} copies={2} duplex={3} color={4}",
-                    filename, printer ?? StringResolver.GetString(-414877513), copies, duplex.ToString(), (isColor.HasValue ? csvColor : StringResolver.GetString(-414877106))
+                    filename, printer ?? StringResolver.GetString(-414877513), copies, duplex.ToString(), (isColor.HasValue ? colorValue : StringResolver.GetString(-414877106))
                 );
             }
 
